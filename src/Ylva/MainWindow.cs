@@ -412,7 +412,7 @@ namespace Ylva
                       Handle favorites w.r.t to listview changes, but no need to refresh the whole menu
                       Objective: remove from menu and favorites list in storage object
                     */
-                    _ = _favoriteManager!.RemoveFromFavorite(entry);
+                    _favoriteManager!.RemoveFromFavorite(entry);
 
                     // Leave the loop right after the removal; the collection was changed and must
                     // not be enumerated further.
@@ -457,7 +457,7 @@ namespace Ylva
                         // Removing the item changes the collection being enumerated, so the loop
                         // breaks right after.
                         item.Remove(); // We don't want to delete an entry; just hide it
-                        _ = _favoriteManager!.RemoveFromFavorite(entry);
+                        _favoriteManager!.RemoveFromFavorite(entry);
 
                         break;
                     }
@@ -795,14 +795,14 @@ namespace Ylva
         private void AddToFavorites()
         {
             StorageEntry? entry = GetCurrentSelectedEntry();
-            _ = _favoriteManager!.AddAsFavorite(entry!);
+            _favoriteManager!.AddAsFavorite(entry!);
             HandleMenuItemsStatus();
         }
 
         private void RemoveFromFavorites()
         {
             StorageEntry? entry = GetCurrentSelectedEntry();
-            _ = _favoriteManager!.RemoveFromFavorite(entry!);
+            _favoriteManager!.RemoveFromFavorite(entry!);
             HandleMenuItemsStatus();
         }
 
