@@ -88,9 +88,9 @@ namespace Ylva
             // 
             // textBoxTitle
             // 
-            textBoxTitle.Location = new Point(90, 12);
+            textBoxTitle.Location = new Point(100, 12);
             textBoxTitle.Name = "textBoxTitle";
-            textBoxTitle.Size = new Size(288, 20);
+            textBoxTitle.Size = new Size(278, 20);
             textBoxTitle.TabIndex = 1;
             // 
             // labelUser
@@ -104,9 +104,9 @@ namespace Ylva
             // 
             // textBoxUser
             // 
-            textBoxUser.Location = new Point(90, 38);
+            textBoxUser.Location = new Point(100, 38);
             textBoxUser.Name = "textBoxUser";
-            textBoxUser.Size = new Size(288, 20);
+            textBoxUser.Size = new Size(278, 20);
             textBoxUser.TabIndex = 3;
             // 
             // labelPassword
@@ -120,9 +120,9 @@ namespace Ylva
             // 
             // textBoxPassword
             // 
-            textBoxPassword.Location = new Point(90, 64);
+            textBoxPassword.Location = new Point(100, 64);
             textBoxPassword.Name = "textBoxPassword";
-            textBoxPassword.Size = new Size(288, 20);
+            textBoxPassword.Size = new Size(278, 20);
             textBoxPassword.TabIndex = 5;
             textBoxPassword.UseSystemPasswordChar = true;
             // 
@@ -137,9 +137,9 @@ namespace Ylva
             // 
             // textBoxUrl
             // 
-            textBoxUrl.Location = new Point(90, 90);
+            textBoxUrl.Location = new Point(100, 90);
             textBoxUrl.Name = "textBoxUrl";
-            textBoxUrl.Size = new Size(288, 20);
+            textBoxUrl.Size = new Size(278, 20);
             textBoxUrl.TabIndex = 7;
             // 
             // labelNotes
@@ -154,11 +154,11 @@ namespace Ylva
             // textBoxNotes
             // 
             textBoxNotes.AcceptsReturn = true;
-            textBoxNotes.Location = new Point(90, 116);
+            textBoxNotes.Location = new Point(100, 116);
             textBoxNotes.Multiline = true;
             textBoxNotes.Name = "textBoxNotes";
             textBoxNotes.ScrollBars = ScrollBars.Vertical;
-            textBoxNotes.Size = new Size(288, 100);
+            textBoxNotes.Size = new Size(278, 100);
             textBoxNotes.TabIndex = 9;
             // 
             // buttonOK
