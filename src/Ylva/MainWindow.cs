@@ -836,7 +836,9 @@ namespace Ylva
                 // Uncheck before the loop, because Hide removes items only while the menu is
                 // unchecked. Otherwise it would just set the status text.
                 menuItemShowHiddenEntries.Checked = false;
-                foreach (ListViewItem entry in listViewEntries!.Items)
+                // Hide removes rows, so the loop walks a copy; the live collection would skip the
+                // row after each removed one.
+                foreach (ListViewItem entry in new System.Collections.ArrayList(listViewEntries!.Items))
                 {
                     StorageEntry? storageEntry = (StorageEntry)entry.Tag!;
                     if (storageEntry.Hidden)

@@ -64,7 +64,7 @@ namespace Ylva.Tests
             {
                 foreach (Form form in Application.OpenForms)
                 {
-                    if (form is T dialog && form.Visible)
+                    if (form is T dialog && !(form is MainWindow) && form.Visible)
                     {
                         timer.Stop();
                         act(dialog);
@@ -73,6 +73,66 @@ namespace Ylva.Tests
                 }
             };
             timer.Start();
+        }
+
+        /// <summary>
+        /// Closes the next message box (or any other dialog) that opens.
+        /// </summary>
+        internal static void CloseMessageBox()
+        {
+            OnDialog<Form>(box => box.Close());
+        }
+
+        /// <summary>
+        /// Starts a first run and adds one entry, setting the master password on the way as the
+        /// first Add New asks.
+        /// </summary>
+        internal static MainWindow StartWithEntry(string master, string title, string user = "user", string password = "secret", string url = "https://example.org")
+        {
+            MainWindow window = Start();
+            OnDialog<SetPasswordDialog>(dialog =>
+            {
+                Type(dialog, "textBoxPassword", master);
+                Type(dialog, "textBoxRepeatPassword", master);
+                FillEntry(title, user, password, url);
+                Press(dialog, "buttonOK");
+            });
+            Click(window, "menuItemAddNewEntry");
+            return window;
+        }
+
+        internal static void AddEntry(MainWindow window, string title, string user = "user", string password = "secret", string url = "https://example.org")
+        {
+            FillEntry(title, user, password, url);
+            Click(window, "menuItemAddNewEntry");
+        }
+
+        internal static void FillEntry(string title, string user, string password, string url)
+        {
+            OnDialog<AddEditDialog>(dialog =>
+            {
+                Type(dialog, "textBoxTitle", title);
+                Type(dialog, "textBoxUser", user);
+                Type(dialog, "textBoxPassword", password);
+                Type(dialog, "textBoxUrl", url);
+                Press(dialog, "buttonOK");
+            });
+        }
+
+        internal static ListView List(MainWindow window)
+        {
+            return Get<ListView>(window, "listViewEntries");
+        }
+
+        internal static void Select(MainWindow window, int index)
+        {
+            List(window).Items[index].Selected = true;
+            Application.DoEvents();
+        }
+
+        internal static string Status(MainWindow window)
+        {
+            return Get<ToolStripStatusLabel>(window, "statusMessage").Text;
         }
 
         internal static void Type(Form dialog, string textBox, string text)

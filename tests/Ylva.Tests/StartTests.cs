@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows.Forms;
 using Xunit;
 
@@ -11,9 +12,80 @@ namespace Ylva.Tests
             Harness.NewHome();
             using (MainWindow window = Harness.Start())
             {
-                Assert.Empty(Harness.Get<ListView>(window, "listViewEntries").Items);
-                Assert.Equal("Ready", Harness.Get<ToolStripStatusLabel>(window, "statusMessage").Text);
+                Assert.Empty(Harness.List(window).Items);
+                Assert.Equal("Ready", Harness.Status(window));
             }
+        }
+
+        [Fact]
+        public void PlainStoreWithoutEncryptedFileIsRecoveredWithMasterPasswordYlva()
+        {
+            string folder = Harness.NewHome();
+            using (MainWindow crashed = Harness.StartWithEntry("master", "Mail"))
+            {
+                // What a session leaves on disk when it dies before Exit.
+                Harness.Get<StorageManager>(crashed, "_storageManager").Preserve(true);
+                Harness.Get<Settings>(crashed, "_settings").Save();
+            }
+            Assert.False(File.Exists(Path.Combine(folder, "Ylva.pwd.ylv")));
+
+            Harness.CloseMessageBox();
+            using (MainWindow window = Harness.Start())
+            {
+                Assert.Equal("Mail", Harness.List(window).Items[0].Text);
+                Assert.Equal("ylva", Harness.Get<EncryptionSession>(window, "_aesSession").MasterPassword);
+            }
+        }
+
+        [Fact]
+        public void ExitEncryptsAndTheNextStartAsksForTheMasterPassword()
+        {
+            string folder = Harness.NewHome();
+            MainWindow first = Harness.StartWithEntry("master", "Mail");
+            Harness.Click(first, "menuItemExit");
+            Assert.True(File.Exists(Path.Combine(folder, "Ylva.pwd.ylv")));
+            Assert.False(File.Exists(Path.Combine(folder, "Ylva.pwd")));
+
+            Harness.OnDialog<PasswordDialog>(dialog =>
+            {
+                Harness.Type(dialog, "textBoxPassword", "master");
+                Harness.Press(dialog, "buttonOK");
+            });
+            using (MainWindow window = Harness.Start())
+            {
+                Assert.Equal("Mail", Harness.List(window).Items[0].Text);
+            }
+        }
+
+        [Fact]
+        public void WrongPasswordAtStartLeavesTheSessionEncrypted()
+        {
+            Harness.NewHome();
+            Harness.Click(Harness.StartWithEntry("master", "Mail"), "menuItemExit");
+
+            Harness.OnDialog<PasswordDialog>(dialog =>
+            {
+                Harness.Type(dialog, "textBoxPassword", "wrong");
+                Harness.CloseMessageBox();
+                Harness.Press(dialog, "buttonOK");
+            });
+            using (MainWindow window = Harness.Start())
+            {
+                Assert.Empty(Harness.List(window).Items);
+                Assert.Equal("Encrypted", Harness.Status(window));
+                Assert.True(Harness.Get<MenuItem>(window, "menuItemDecrypt").Enabled);
+            }
+        }
+
+        [Fact]
+        public void CancelAtTheMasterPasswordPromptClosesTheProgram()
+        {
+            Harness.NewHome();
+            Harness.Click(Harness.StartWithEntry("master", "Mail"), "menuItemExit");
+
+            Harness.OnDialog<PasswordDialog>(dialog => Harness.Press(dialog, "buttonCancel"));
+            MainWindow window = Harness.Start();
+            Assert.True(window.IsDisposed);
         }
     }
 }
