@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -15,6 +16,8 @@ namespace Ylva.Tests
     /// </summary>
     internal static class Harness
     {
+        private static readonly List<Timer> Pending = new List<Timer>();
+
         internal const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
         /// <summary>
@@ -23,6 +26,12 @@ namespace Ylva.Tests
         /// </summary>
         internal static string NewHome()
         {
+            // A dialog a failed or finished test waited for must not be answered in this one.
+            foreach (Timer timer in Pending)
+            {
+                timer.Dispose();
+            }
+            Pending.Clear();
             string home = Path.Combine(Path.GetTempPath(), "ylva-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
@@ -55,32 +64,38 @@ namespace Ylva.Tests
 
         /// <summary>
         /// Runs act on the next modal form of type T that opens, from a timer that ticks inside
-        /// its loop. A message box is answered by closing it.
+        /// its loop.
         /// </summary>
         internal static void OnDialog<T>(Action<T> act) where T : Form
         {
+            OnForm(form => form is T && !(form is MainWindow), form => act((T)form));
+        }
+
+        /// <summary>
+        /// Closes the next message box that opens.
+        /// </summary>
+        internal static void CloseMessageBox()
+        {
+            OnForm(form => form.GetType().Assembly == typeof(Form).Assembly, form => form.Close());
+        }
+
+        private static void OnForm(Func<Form, bool> match, Action<Form> act)
+        {
             var timer = new Timer { Interval = 50 };
+            Pending.Add(timer);
             timer.Tick += (s, e) =>
             {
                 foreach (Form form in Application.OpenForms)
                 {
-                    if (form is T dialog && !(form is MainWindow) && form.Visible)
+                    if (form.Visible && match(form))
                     {
                         timer.Stop();
-                        act(dialog);
+                        act(form);
                         return;
                     }
                 }
             };
             timer.Start();
-        }
-
-        /// <summary>
-        /// Closes the next message box (or any other dialog) that opens.
-        /// </summary>
-        internal static void CloseMessageBox()
-        {
-            OnDialog<Form>(box => box.Close());
         }
 
         /// <summary>
