@@ -11,7 +11,9 @@ namespace Ylva
     /// </summary>
     internal class StorageManager
     {
-        private string _path;
+        // Read from the settings at each use, so a store moved in the preferences is written at
+        // its new path.
+        private string _path { get { return _settings.StoragePath; } }
         private IView _view;
         private Storage _storage;
         private Settings _settings;
@@ -25,7 +27,6 @@ namespace Ylva
         
         internal StorageManager(IView view, Settings settings)
         {
-            _path = settings.StoragePath;
             _view = view;
             _storage = new Storage();
             _settings = settings;

@@ -1,0 +1,79 @@
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Ylva.Tests
+{
+    public class PreferencesTests
+    {
+        private static void Preferences(MainWindow window, bool keepOnDisk, string storagePath = null)
+        {
+            Harness.OnDialog<SettingsDialog>(dialog =>
+            {
+                Harness.Get<CheckBox>(dialog, "checkBoxAutoEncrypt").Checked = false;
+                Harness.Get<NumericUpDown>(dialog, "numericUpDownEncryptionInterval").Value = 10;
+                Harness.Get<CheckBox>(dialog, "checkBoxEncryptOnMinimize").Checked = true;
+                Harness.Get<CheckBox>(dialog, "checkBoxKeepDecryptedDataOnDisk").Checked = keepOnDisk;
+                if (storagePath != null)
+                {
+                    Harness.Type(dialog, "textBoxStoragePath", storagePath);
+                }
+                Harness.Press(dialog, "buttonOK");
+            });
+            Harness.Click(window, "menuItemPreferences");
+        }
+
+        [Fact]
+        public void PreferencesAreAppliedAndKeptAcrossRuns()
+        {
+            string folder = Harness.NewHome();
+            string store = Path.Combine(folder, "Ylva.pwd");
+            using (MainWindow window = Harness.StartWithEntry("master", "Mail"))
+            {
+                Preferences(window, true);
+                Settings settings = Harness.Get<Settings>(window, "_settings");
+                Assert.False(settings.AutoEncrypt);
+                Assert.True(settings.EncryptOnMinimize);
+                Assert.True(settings.DecryptedDataOnDisk);
+                Assert.Equal(10, settings.EncryptionTimerInMinutes);
+                Assert.Equal(600000, Harness.Get<Timer>(window, "_timer").Interval);
+                Assert.True(File.Exists(store));
+
+                Preferences(window, false);
+                Assert.False(File.Exists(store));
+                Harness.Click(window, "menuItemExit");
+            }
+
+            var loaded = new Settings();
+            Assert.True(loaded.Load());
+            Assert.False(loaded.AutoEncrypt);
+            Assert.Equal(10, loaded.EncryptionTimerInMinutes);
+        }
+
+        [Fact]
+        public void NewStoragePathMovesTheStore()
+        {
+            string folder = Harness.NewHome();
+            string moved = Path.Combine(folder, "moved.pwd");
+            MainWindow window = Harness.StartWithEntry("master", "Mail");
+            Preferences(window, true, moved);
+            Assert.Equal(moved, Harness.Get<Settings>(window, "_settings").StoragePath);
+            Assert.False(File.Exists(Path.Combine(folder, "Ylva.pwd")));
+            Assert.True(File.Exists(moved));
+
+            Harness.AddEntry(window, "Bank");
+            Harness.Click(window, "menuItemExit");
+            Assert.False(File.Exists(Path.Combine(folder, "Ylva.pwd")));
+
+            Harness.OnDialog<PasswordDialog>(dialog =>
+            {
+                Harness.Type(dialog, "textBoxPassword", "master");
+                Harness.Press(dialog, "buttonOK");
+            });
+            using (window = Harness.Start())
+            {
+                Assert.Equal(2, Harness.List(window).Items.Count);
+            }
+        }
+    }
+}
