@@ -1181,7 +1181,8 @@ namespace Ylva
         {
             try
             {
-                _ = Process.Start("https://www.vault.example");
+                // Mono opens no web page through the shell on Linux; xdg-open asks the desktop to.
+                _ = Environment.OSVersion.Platform == PlatformID.Unix ? Process.Start("xdg-open", "https://www.vault.example") : Process.Start("https://www.vault.example");
             }
             catch
             {
