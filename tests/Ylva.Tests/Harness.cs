@@ -134,6 +134,20 @@ namespace Ylva.Tests
             });
         }
 
+        /// <summary>
+        /// Types password into the next master-password prompt and presses OK; a message box
+        /// that a wrong password brings is closed.
+        /// </summary>
+        internal static void AnswerPassword(string password)
+        {
+            OnDialog<PasswordDialog>(dialog =>
+            {
+                Type(dialog, "textBoxPassword", password);
+                CloseMessageBox();
+                Press(dialog, "buttonOK");
+            });
+        }
+
         internal static ListView List(MainWindow window)
         {
             return Get<ListView>(window, "listViewEntries");

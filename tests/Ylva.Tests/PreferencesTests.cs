@@ -65,11 +65,7 @@ namespace Ylva.Tests
             Harness.Click(window, "menuItemExit");
             Assert.False(File.Exists(Path.Combine(folder, "Ylva.pwd")));
 
-            Harness.OnDialog<PasswordDialog>(dialog =>
-            {
-                Harness.Type(dialog, "textBoxPassword", "master");
-                Harness.Press(dialog, "buttonOK");
-            });
+            Harness.AnswerPassword("master");
             using (window = Harness.Start())
             {
                 Assert.Equal(2, Harness.List(window).Items.Count);

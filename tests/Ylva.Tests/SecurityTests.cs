@@ -22,12 +22,7 @@ namespace Ylva.Tests
 
         private static void Decrypt(MainWindow window, string password)
         {
-            Harness.OnDialog<PasswordDialog>(dialog =>
-            {
-                Harness.Type(dialog, "textBoxPassword", password);
-                Harness.CloseMessageBox();
-                Harness.Press(dialog, "buttonOK");
-            });
+            Harness.AnswerPassword(password);
             Harness.Click(window, "menuItemDecrypt");
         }
 
@@ -146,12 +141,7 @@ namespace Ylva.Tests
             Harness.NewHome();
             using (MainWindow window = Harness.StartWithEntry("master", "Mail"))
             {
-                Harness.OnDialog<PasswordDialog>(dialog =>
-                {
-                    Harness.Type(dialog, "textBoxPassword", "wrong");
-                    Harness.CloseMessageBox();
-                    Harness.Press(dialog, "buttonOK");
-                });
+                Harness.AnswerPassword("wrong");
                 Harness.Click(window, "menuItemChangeMasterPassphrase");
                 Assert.Equal("master", Harness.Get<EncryptionSession>(window, "_aesSession").MasterPassword);
             }

@@ -46,11 +46,7 @@ namespace Ylva.Tests
             Assert.True(File.Exists(Path.Combine(folder, "Ylva.pwd.ylv")));
             Assert.False(File.Exists(Path.Combine(folder, "Ylva.pwd")));
 
-            Harness.OnDialog<PasswordDialog>(dialog =>
-            {
-                Harness.Type(dialog, "textBoxPassword", "master");
-                Harness.Press(dialog, "buttonOK");
-            });
+            Harness.AnswerPassword("master");
             using (MainWindow window = Harness.Start())
             {
                 Assert.Equal("Mail", Harness.List(window).Items[0].Text);
@@ -63,12 +59,7 @@ namespace Ylva.Tests
             Harness.NewHome();
             Harness.Click(Harness.StartWithEntry("master", "Mail"), "menuItemExit");
 
-            Harness.OnDialog<PasswordDialog>(dialog =>
-            {
-                Harness.Type(dialog, "textBoxPassword", "wrong");
-                Harness.CloseMessageBox();
-                Harness.Press(dialog, "buttonOK");
-            });
+            Harness.AnswerPassword("wrong");
             using (MainWindow window = Harness.Start())
             {
                 Assert.Empty(Harness.List(window).Items);
