@@ -92,15 +92,20 @@ namespace Ylva
                 _view.RemoveDataFromDisk();
             }
          
-            // StoragePath changes only after the move succeeds. On failure the error is shown and
-            // the old path is kept, but the dialog still closes with OK.
+            // The plain store is moved when it is on disk; with decrypted data kept off disk its
+            // data is only in memory, and the next Encrypt or Exit writes it at the new path.
+            // When a move fails, the error is shown and the old path is kept, but the dialog
+            // still closes with OK.
             if (_settings.StoragePath != textBoxStoragePath.Text)
             {
                 try
                 {
                     // File.Move fails if the target already exists, even when the user confirmed
                     // overwriting in the save dialog.
-                    File.Move(_settings.StoragePath, textBoxStoragePath.Text);
+                    if (File.Exists(_settings.StoragePath))
+                    {
+                        File.Move(_settings.StoragePath, textBoxStoragePath.Text);
+                    }
                     _settings.StoragePath = textBoxStoragePath.Text;
                 } 
                 catch (Exception ex)
@@ -134,10 +139,16 @@ namespace Ylva
 
         /// <summary>
         /// Returns true when at least one Allow rule and no Deny rule on the directory cover every
-        /// Write bit. Rules are not matched against the current user's identity or groups.
+        /// Write bit. Rules are not matched against the current user's identity or groups. On Unix,
+        /// which has no such rules, the directory counts as writable unless it is read-only.
         /// </summary>
         private bool HasWritePermissionOnDir(string path)
         {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                return (new DirectoryInfo(path).Attributes & FileAttributes.ReadOnly) == 0;
+            }
+
             var writeAllow = false;
             var writeDeny = false;
             DirectorySecurity accessControlList = Directory.GetAccessControl(path);

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using Xunit;
@@ -50,25 +51,41 @@ namespace Ylva.Tests
             Assert.Equal(10, loaded.EncryptionTimerInMinutes);
         }
 
-        [Fact]
-        public void NewStoragePathMovesTheStore()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void NewStoragePathMovesTheStore(bool keepOnDisk)
         {
             string folder = Harness.NewHome();
             string moved = Path.Combine(folder, "moved.pwd");
             MainWindow window = Harness.StartWithEntry("master", "Mail");
-            Preferences(window, true, moved);
+            // An error box from a failed move is closed, so that the test fails instead of waiting.
+            Harness.CloseMessageBox();
+            Preferences(window, keepOnDisk, moved);
             Assert.Equal(moved, Harness.Get<Settings>(window, "_settings").StoragePath);
-            Assert.False(File.Exists(Path.Combine(folder, "Ylva.pwd")));
-            Assert.True(File.Exists(moved));
 
             Harness.AddEntry(window, "Bank");
             Harness.Click(window, "menuItemExit");
-            Assert.False(File.Exists(Path.Combine(folder, "Ylva.pwd")));
+            Assert.True(File.Exists(moved + ".ylv"));
+            Assert.Empty(Directory.GetFiles(folder, "Ylva.pwd*"));
 
             Harness.AnswerPassword("master");
             using (window = Harness.Start())
             {
                 Assert.Equal(2, Harness.List(window).Items.Count);
+            }
+        }
+
+        [Fact]
+        public void OnlyAWritableFolderCanHoldTheStore()
+        {
+            string folder = Harness.NewHome();
+            string readOnly = Directory.CreateDirectory(Path.Combine(folder, "read-only")).FullName;
+            Process.Start("chmod", "555 " + readOnly).WaitForExit();
+            using (var dialog = new SettingsDialog(new Settings(), null))
+            {
+                Assert.False((bool)Harness.Call(dialog, "HasWritePermissionOnDir", readOnly));
+                Assert.True((bool)Harness.Call(dialog, "HasWritePermissionOnDir", folder));
             }
         }
     }
