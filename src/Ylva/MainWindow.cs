@@ -343,12 +343,15 @@ namespace Ylva
                     _aesSession.MasterPassword = dlg.MasterPassword;
                     AddEditDialog aedlg = new AddEditDialog(_storageManager!);
                     _ = aedlg.ShowDialog();
+                    aedlg.Dispose();
                 }
+                dlg.Dispose();
             }
             else
             {
                 AddEditDialog aedlg = new AddEditDialog(_storageManager!);
                 _ = aedlg.ShowDialog(this);
+                aedlg.Dispose();
             }
         }
 
@@ -697,6 +700,7 @@ namespace Ylva
             {
                 HandleMenuItemsStatus(); // Force context update
             }
+            editDialog.Dispose();
         }
 
         private void EditEntry()
@@ -1105,6 +1109,7 @@ namespace Ylva
                 {
                     SetPasswordDialog dlg2 = new SetPasswordDialog(_aesSession, true);
                     _ = dlg2.ShowDialog(this);
+                    dlg2.Dispose();
                 }
                 else
                 {
@@ -1151,6 +1156,7 @@ namespace Ylva
         {
             SettingsDialog dlg = new SettingsDialog(_settings!, this);
             _ = dlg.ShowDialog();
+            dlg.Dispose();
         }
 
         private void MenuItemAboutYlva_Click(object sender, EventArgs e)

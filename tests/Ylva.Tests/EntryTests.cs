@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -24,6 +25,37 @@ namespace Ylva.Tests
                 Assert.Equal(new[] { "Mail", "Bank" }, Harness.List(window).Items.Cast<ListViewItem>().Select(i => i.Text));
                 StorageEntry mail = Store(window).Entries[0];
                 Assert.Equal(new[] { "Mail", "bob", "pw1", "https://mail.example" }, new[] { mail.Title, mail.User, mail.Password, mail.Url });
+            }
+        }
+
+        [Fact]
+        public void ARefusedMasterPasswordDialogIsDisposedAndAddNewStillWorks()
+        {
+            Harness.NewHome();
+            using (MainWindow window = Harness.Start())
+            {
+                SetPasswordDialog refused = null;
+                Harness.OnDialog<SetPasswordDialog>(dialog =>
+                {
+                    refused = dialog;
+                    Harness.Type(dialog, "textBoxPassword", "Alpha-1");
+                    Harness.Type(dialog, "textBoxRepeatPassword", "Alpha-2");
+                    Harness.CloseMessageBox();
+                    Harness.Press(dialog, "buttonOK");
+                    Harness.Press(dialog, "buttonCancel");
+                });
+                Harness.Click(window, "menuItemAddNewEntry");
+                // Left to the finalizer, a dialog that showed an error box can throw there under
+                // Mono and end the program.
+                Assert.True(refused.IsDisposed);
+                for (int i = 0; i < 2; i++)
+                {
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                }
+
+                Harness.AddFirstEntry(window, "Alpha-1", "Mail", "bob", "pw1", "https://mail.example");
+                Assert.Equal("Mail", Harness.List(window).Items[0].Text);
             }
         }
 

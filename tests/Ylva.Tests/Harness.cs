@@ -105,6 +105,12 @@ namespace Ylva.Tests
         internal static MainWindow StartWithEntry(string master, string title, string user = "user", string password = "secret", string url = "https://example.org")
         {
             MainWindow window = Start();
+            AddFirstEntry(window, master, title, user, password, url);
+            return window;
+        }
+
+        internal static void AddFirstEntry(MainWindow window, string master, string title, string user, string password, string url)
+        {
             OnDialog<SetPasswordDialog>(dialog =>
             {
                 Type(dialog, "textBoxPassword", master);
@@ -113,7 +119,6 @@ namespace Ylva.Tests
                 Press(dialog, "buttonOK");
             });
             Click(window, "menuItemAddNewEntry");
-            return window;
         }
 
         internal static void AddEntry(MainWindow window, string title, string user = "user", string password = "secret", string url = "https://example.org")
