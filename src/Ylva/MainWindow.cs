@@ -179,6 +179,10 @@ namespace Ylva
             // The managers are created again after every decrypt. The favourites menu is rebuilt
             // from the storage's favourites list, because EncryptSession clears both.
             _storageManager = new StorageManager(this, _settings!);
+            if (_storageManager.LastErrorMessage != null)
+            {
+                _ = MessageBox.Show(this, _storageManager.LastErrorMessage, "Ylva Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
             _favoriteManager = new FavoriteManager(_storageManager, this);
 
             // Add favorites to menu

@@ -17,6 +17,8 @@ namespace Ylva
         private IView _view;
         private Storage _storage;
         private Settings _settings;
+        // Set when the file at _path could not be read, so it is not replaced by what memory holds.
+        private string? _loadError;
 
         internal string LastErrorMessage { get; set; }
         /// <summary>
@@ -42,7 +44,8 @@ namespace Ylva
             _storage.Entries.Add(entry);
             _view.Add(entry);
             // Memory and view are updated first. The return value reflects only the disk write,
-            // which returns true without writing when ReallyWriteToDisk is false.
+            // which returns true without writing when ReallyWriteToDisk is false and the store
+            // was read.
             return Preserve(this.ReallyWriteToDisk);
         }
 
@@ -138,7 +141,7 @@ namespace Ylva
             {
                 // The export includes every entry, hidden ones too, exactly as held in memory.
                 var data = JsonConvert.SerializeObject(_storage, Formatting.Indented);
-                StreamWriter output = new StreamWriter(path, false, Encoding.UTF8);
+                using StreamWriter output = new StreamWriter(path, false, Encoding.UTF8);
                 output.Write(data);
                 output.Close();
             }
@@ -151,16 +154,21 @@ namespace Ylva
         }
 
         /// <summary>
-        /// When ReallyWrite is false, nothing is written and true is returned.
+        /// When ReallyWrite is false, nothing is written and true is returned, unless the store
+        /// could not be read at load.
         /// </summary>
         internal bool Preserve(bool ReallyWrite)
         {
             try
             {
+                if (_loadError != null)
+                {
+                    throw new IOException(_loadError);
+                }
                 if (ReallyWrite)
                 {
                     var data = JsonConvert.SerializeObject(_storage, Formatting.Indented);
-                    StreamWriter output = new StreamWriter(_path, false, Encoding.UTF8);
+                    using StreamWriter output = new StreamWriter(_path, false, Encoding.UTF8);
                     output.Write(data);
                     output.Close();
                 }
@@ -177,6 +185,10 @@ namespace Ylva
         {
             try
             {
+                if (_loadError != null)
+                {
+                    throw new IOException(_loadError);
+                }
                 File.Delete(_path);
             }
             catch (Exception ex)
@@ -193,8 +205,10 @@ namespace Ylva
             {
                 var jsonLoadSettings = new JsonSerializerSettings();
                 var json = File.ReadAllText(path);
-                // Replaces the whole storage. The result is not written to disk here.
-                _storage = JsonConvert.DeserializeObject<Storage>(json);
+                // Replaces the whole storage. The result is not written to disk here. An empty file
+                // holds no storage and replaces nothing.
+                _storage = JsonConvert.DeserializeObject<Storage>(json) ?? throw new JsonException("The file holds no storage.");
+                _loadError = null;
                 _view.Render(_storage);
             }
             catch (Exception ex)
@@ -217,7 +231,7 @@ namespace Ylva
                 {
                     var jsonLoadSettings = new JsonSerializerSettings();
                     var json = File.ReadAllText(_path);
-                    _storage = JsonConvert.DeserializeObject<Storage>(json);
+                    _storage = JsonConvert.DeserializeObject<Storage>(json) ?? throw new JsonException("The file holds no storage.");
                     _view.Render(_storage);
                     // When decrypted data is not kept, the file is deleted right after reading, so
                     // the data lives only in memory.
@@ -231,10 +245,12 @@ namespace Ylva
                     return false;
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // Any failure returns false. The storage stays empty unless deserialization had
-                // already replaced it.
+                // Any failure returns false. The file is kept: until an import replaces the storage,
+                // writing or removing it fails with this message, so it is not overwritten.
+                _loadError = "The store could not be read and is left as it is: " + ex.Message;
+                LastErrorMessage = _loadError;
                 return false;
             }
             return true;

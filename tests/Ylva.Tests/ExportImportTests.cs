@@ -29,6 +29,10 @@ namespace Ylva.Tests
                 Assert.False(manager.Import(backup));
                 Assert.NotEmpty(manager.LastErrorMessage);
                 Assert.Equal(2, manager.StorageInstance.Entries.Count);
+
+                File.WriteAllText(backup, "");
+                Assert.False(manager.Import(backup));
+                Assert.Equal(2, manager.StorageInstance.Entries.Count);
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -34,6 +35,38 @@ namespace Ylva.Tests
             {
                 Assert.Equal("Mail", Harness.List(window).Items[0].Text);
                 Assert.Equal("ylva", Harness.Get<EncryptionSession>(window, "_aesSession").MasterPassword);
+            }
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(40)]
+        public void AnUnreadablePlainStoreIsReportedAndNotOverwritten(int bytesKept)
+        {
+            string folder = Harness.NewHome();
+            string store = Path.Combine(folder, "Ylva.pwd");
+            using (MainWindow crashed = Harness.StartWithEntry("master", "Mail"))
+            {
+                Harness.Get<StorageManager>(crashed, "_storageManager").Preserve(true);
+                Harness.Get<Settings>(crashed, "_settings").Save();
+            }
+            // A save cut short leaves an empty or a truncated store.
+            byte[] cut = File.ReadAllBytes(store).Take(bytesKept).ToArray();
+            File.WriteAllBytes(store, cut);
+
+            string firstCaption = null;
+            Harness.OnDialog<Form>(box =>
+            {
+                firstCaption = box.Text;
+                box.Close();
+                Harness.CloseMessageBox();
+            });
+            using (MainWindow window = Harness.Start())
+            {
+                Assert.Equal("Ylva Error", firstCaption);
+                Harness.CloseMessageBox();
+                Harness.AddEntry(window, "Bank");
+                Assert.Equal(cut, File.ReadAllBytes(store));
             }
         }
 
