@@ -1272,6 +1272,7 @@ namespace Ylva
         {
             if (disposing)
             {
+                SystemEvents.SessionSwitch -= _sessionSwitch;
                 if (components != null)
                 {
                     components.Dispose();
@@ -1443,7 +1444,7 @@ namespace Ylva
             // menuItemDuplicateEntry
             // 
             menuItemDuplicateEntry.Index = 3;
-            menuItemDuplicateEntry.Shortcut = Shortcut.CtrlShiftC;
+            menuItemDuplicateEntry.Shortcut = Shortcut.None;
             menuItemDuplicateEntry.Text = "Duplicate";
             menuItemDuplicateEntry.Click += new EventHandler(MenuItemDuplicateEntry_Click);
             // 
@@ -1630,7 +1631,7 @@ namespace Ylva
             // menuItemContextDuplicate
             // 
             menuItemContextDuplicate.Index = 2;
-            menuItemContextDuplicate.Shortcut = Shortcut.CtrlShiftC;
+            menuItemContextDuplicate.Shortcut = Shortcut.None;
             menuItemContextDuplicate.Text = "Duplicate";
             menuItemContextDuplicate.Click += new EventHandler(MenuItemContextDuplicate_Click);
             // 
