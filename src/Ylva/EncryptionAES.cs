@@ -96,7 +96,7 @@ namespace Ylva
 
                 // FileMode.Create truncates an existing output file. If an exception occurs after
                 // this point, a partial output remains on disk.
-                FileStream filestream = new FileStream(outputpath, FileMode.Create, FileAccess.Write);
+                using FileStream filestream = new FileStream(outputpath, FileMode.Create, FileAccess.Write);
 
                 // The final file layout will look like this:
                 // [MAGIC][IV][SALT][HMAC][CIPHER...]
@@ -184,7 +184,7 @@ namespace Ylva
                 byte[] hmac = new byte[EncryptionConstants.DATA_INTEGRITY_HASH_SIZE];
 
                 // Read the header from the file
-                FileStream fs = new FileStream(inputpath, FileMode.Open, FileAccess.ReadWrite);
+                using FileStream fs = new FileStream(inputpath, FileMode.Open, FileAccess.ReadWrite);
                 // Each header read assumes the full count is returned. A file shorter than the
                 // header leaves the remaining bytes zero, which makes the HMAC check fail.
                 fs.Read(magicHdr, 0, EncryptionConstants.MAGIC_HEADER_SIZE);

@@ -119,7 +119,7 @@ namespace Ylva
         private void ButtonChangeStoragePath_Click(object sender, EventArgs e)
         {
 
-            SaveFileDialog dlgSaveFileDialog = new SaveFileDialog();
+            using SaveFileDialog dlgSaveFileDialog = new SaveFileDialog();
             dlgSaveFileDialog.Title = "Select new path";
             dlgSaveFileDialog.Filter = "Ylva storage files (*.pwd)|*.pwd";
             if (dlgSaveFileDialog.ShowDialog() == DialogResult.OK)
