@@ -271,9 +271,15 @@ namespace Ylva
                 _aesSession!.MasterPassword = "ylva";
                 _ = MessageBox.Show(this, "Due to an application crash unencrypted data was found. Ylva loaded it and set the current master password to \"ylva\". You may (and should change) it from Security->\"Change Master Password...\".", "Ylva Warning.", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
+            else
+            {
+                // Nothing is on disk, as a session killed with decrypted data kept off disk
+                // leaves it: the store starts empty, as on a first run.
+                InitializeAndDisplayData();
+            }
 
-            // The timer is started even when nothing was loaded. The tick handler does nothing
-            // while _storageManager is null.
+            // The timer is started even when nothing was loaded. EncryptSession does nothing
+            // until a master password is set.
             StartBackgroundTimerForEncryption();
         }
 

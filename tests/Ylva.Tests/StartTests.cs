@@ -38,6 +38,24 @@ namespace Ylva.Tests
             }
         }
 
+        [Fact]
+        public void ALaterRunWithNoStoreOnDiskStartsEmptyAndTakesEntries()
+        {
+            Harness.NewHome();
+            using (MainWindow earlier = Harness.Start())
+            {
+                // What a session killed with decrypted data kept off disk leaves: settings only.
+                Harness.Get<Settings>(earlier, "_settings").FirstRun = false;
+                Harness.Get<Settings>(earlier, "_settings").Save();
+            }
+
+            using (MainWindow window = Harness.Start())
+            {
+                Harness.AddFirstEntry(window, "master", "Mail", "bob", "pw1", "");
+                Assert.Equal("Mail", Harness.List(window).Items[0].Text);
+            }
+        }
+
         [Theory]
         [InlineData(0)]
         [InlineData(40)]
