@@ -143,8 +143,6 @@ namespace Ylva
         /// </summary>
         byte[] Encrypt(byte[] plain, byte[] key, byte[] IV)
         {
-            byte[] original = plain;
-
             using (AesCryptoServiceProvider aes = new AesCryptoServiceProvider())
             {
                 aes.Key = key;
@@ -159,7 +157,7 @@ namespace Ylva
                 {
                     using (CryptoStream cryptoStream = new CryptoStream(writeMemoryStream, cryptoTransform, CryptoStreamMode.Write))
                     {
-                        cryptoStream.Write(original, 0, original.Length);
+                        cryptoStream.Write(plain, 0, plain.Length);
                         // Writes the padded final block. Without it, the last partial block would
                         // be missing from the output.
                         cryptoStream.FlushFinalBlock();
@@ -270,7 +268,7 @@ namespace Ylva
         byte[] Decrypt(byte[] cipher, byte[] key, byte[] IV)
         {
             ICryptoTransform cryptoTransform;
-            MemoryStream finalDecyrptedMemoryStream;
+            MemoryStream finalDecryptedMemoryStream;
 
             using (AesCryptoServiceProvider aes = new AesCryptoServiceProvider())
             {
@@ -283,14 +281,14 @@ namespace Ylva
                 {
                     using (CryptoStream decryptedCryptoStream = new CryptoStream(cipherMemoryStreamToBeDecrypted, cryptoTransform, CryptoStreamMode.Read))
                     {
-                        finalDecyrptedMemoryStream = new MemoryStream();
-                        decryptedCryptoStream.CopyTo(finalDecyrptedMemoryStream);
+                        finalDecryptedMemoryStream = new MemoryStream();
+                        decryptedCryptoStream.CopyTo(finalDecryptedMemoryStream);
                     }
                 }
             }
 
-            var decrypted = finalDecyrptedMemoryStream.ToArray();
-            finalDecyrptedMemoryStream.Close();
+            var decrypted = finalDecryptedMemoryStream.ToArray();
+            finalDecryptedMemoryStream.Close();
 
             return decrypted;
         }

@@ -40,14 +40,12 @@ namespace Ylva
         /// </summary>
         internal byte[] GetNew(byte[] salt)
         {
-            byte[] key = new byte[EncryptionConstants.KEY_SIZE];
-
             // Generate
-            Rfc2898DeriveBytes hmac =
+            Rfc2898DeriveBytes deriveBytes =
                 new Rfc2898DeriveBytes(_passphrase, salt, ITERATIONS);
 
-            key = hmac.GetBytes(EncryptionConstants.KEY_SIZE);
-            hmac.Reset();
+            byte[] key = deriveBytes.GetBytes(EncryptionConstants.KEY_SIZE);
+            deriveBytes.Reset();
 
             return key;
         }
@@ -59,7 +57,6 @@ namespace Ylva
         internal byte[] GetNew()
         {
             byte[] salt = new byte[EncryptionConstants.SALT_SIZE];
-            byte[] key = new byte[EncryptionConstants.KEY_SIZE];
 
             // Generate salt
             using (var rng = new RNGCryptoServiceProvider())
@@ -69,11 +66,11 @@ namespace Ylva
             _salt = salt;
 
             // Generate
-            Rfc2898DeriveBytes hmac =
+            Rfc2898DeriveBytes deriveBytes =
                 new Rfc2898DeriveBytes(_passphrase, salt, ITERATIONS);
 
-            key = hmac.GetBytes(EncryptionConstants.KEY_SIZE);
-            hmac.Reset();
+            byte[] key = deriveBytes.GetBytes(EncryptionConstants.KEY_SIZE);
+            deriveBytes.Reset();
 
             return key;
         }
@@ -91,10 +88,10 @@ namespace Ylva
             bool ok = false;
 
             // Generate hash based on the supplied passphrase and predefined salt
-            using (Rfc2898DeriveBytes hmac = new Rfc2898DeriveBytes(passphrase, salt, ITERATIONS))
+            using (Rfc2898DeriveBytes deriveBytes = new Rfc2898DeriveBytes(passphrase, salt, ITERATIONS))
             {
                 // Load hash of master passphrase into byte array for comparison
-                ok = hmac.GetBytes(EncryptionConstants.KEY_SIZE).SequenceEqual(key);
+                ok = deriveBytes.GetBytes(EncryptionConstants.KEY_SIZE).SequenceEqual(key);
             }
 
             return ok;
