@@ -114,21 +114,21 @@ namespace Ylva
         internal bool Replace(StorageEntry oldEntry, StorageEntry newEntry)
         {
             var i = 0;
-            var x = -1;
+            var index = -1;
             foreach (var item in _storage.Entries)
             {
                 if (item.GuidID.Equals(oldEntry.GuidID))
                 {
-                    x = i;
+                    index = i;
                     break;
                 }
                 i++;
             }
 
-            if (x != -1)
+            if (index != -1)
             {
-                _storage.Entries.RemoveAt(x);
-                _storage.Entries.Insert(x, newEntry);
+                _storage.Entries.RemoveAt(index);
+                _storage.Entries.Insert(index, newEntry);
                 _view.Replace(oldEntry, newEntry);
                 return Preserve(this.ReallyWriteToDisk);
             }
@@ -154,10 +154,10 @@ namespace Ylva
         }
 
         /// <summary>
-        /// When ReallyWrite is false, nothing is written and true is returned, unless the store
+        /// When reallyWrite is false, nothing is written and true is returned, unless the store
         /// could not be read at load.
         /// </summary>
-        internal bool Preserve(bool ReallyWrite)
+        internal bool Preserve(bool reallyWrite)
         {
             try
             {
@@ -165,7 +165,7 @@ namespace Ylva
                 {
                     throw new IOException(_loadError);
                 }
-                if (ReallyWrite)
+                if (reallyWrite)
                 {
                     var data = JsonConvert.SerializeObject(_storage, Formatting.Indented);
                     using StreamWriter output = new StreamWriter(_path, false, Encoding.UTF8);
@@ -203,7 +203,6 @@ namespace Ylva
         {
             try
             {
-                var jsonLoadSettings = new JsonSerializerSettings();
                 var json = File.ReadAllText(path);
                 // Replaces the whole storage. The result is not written to disk here. An empty file
                 // holds no storage and replaces nothing.
@@ -229,7 +228,6 @@ namespace Ylva
             {
                 if (File.Exists(_path))
                 {
-                    var jsonLoadSettings = new JsonSerializerSettings();
                     var json = File.ReadAllText(_path);
                     _storage = JsonConvert.DeserializeObject<Storage>(json) ?? throw new JsonException("The file holds no storage.");
                     _view.Render(_storage);
