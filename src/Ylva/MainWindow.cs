@@ -832,7 +832,7 @@ namespace Ylva
 
         private void menuItemShowHiddenEntries_Click(object sender, EventArgs e)
         {
-            IView rules = this;
+            IView view = this;
             // Checked is toggled here by hand; the menu item does not check itself.
             if (!menuItemShowHiddenEntries!.Checked)
             {
@@ -841,7 +841,7 @@ namespace Ylva
                 {
                     if (entry.Hidden)
                     {
-                        rules.Add(entry);
+                        view.Add(entry);
                     }
                 }
             }
@@ -852,12 +852,12 @@ namespace Ylva
                 menuItemShowHiddenEntries.Checked = false;
                 // Hide removes rows, so the loop walks a copy; the live collection would skip the
                 // row after each removed one.
-                foreach (ListViewItem entry in new System.Collections.ArrayList(listViewEntries!.Items))
+                foreach (ListViewItem item in new System.Collections.ArrayList(listViewEntries!.Items))
                 {
-                    StorageEntry? storageEntry = (StorageEntry)entry.Tag!;
+                    StorageEntry? storageEntry = (StorageEntry)item.Tag!;
                     if (storageEntry.Hidden)
                     {
-                        rules.Hide(storageEntry);
+                        view.Hide(storageEntry);
                     }
                 }
             }
@@ -959,9 +959,9 @@ namespace Ylva
             }
         }
 
-        private void SetMenuItemStatesForEncryptedSession(bool IsEncrypted)
+        private void SetMenuItemStatesForEncryptedSession(bool isEncrypted)
         {
-            if (IsEncrypted)
+            if (isEncrypted)
             {
                 menuEntry!.Enabled = false;
                 menuFavorites!.Enabled = false;
@@ -1130,8 +1130,8 @@ namespace Ylva
 
         private void ShowPasswordAsQRCode(StorageEntry entry)
         {
-            QRCodeDialog som = new QRCodeDialog(entry.Title!, entry.Password!);
-            _ = som.ShowDialog(this);
+            QRCodeDialog dlg = new QRCodeDialog(entry.Title!, entry.Password!);
+            _ = dlg.ShowDialog(this);
         }
 
         private void MenuItemPasswordAsQRCode_Click(object sender, EventArgs e)

@@ -5,7 +5,7 @@ using Xunit;
 namespace Ylva.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on: the encrypted file, the preferences file, the password dialogs
+    /// The rules the program rests on: the encrypted file, the preferences file, the password dialogs
     /// and the manager's error paths.
     /// </summary>
     public class RulesTests
